@@ -1,0 +1,9 @@
+using SkiaSharp;
+
+namespace OblaRo.Media
+{
+  public interface ISkiaImageMedia : IImageMedia
+  {
+    ISkiaImageData Data { get; }
+  }
+}
