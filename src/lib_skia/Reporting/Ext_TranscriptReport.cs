@@ -16,6 +16,7 @@ using OblaRo.Media;
 using OblaRo.Settings;
 
 using Color = OblaRo.Drawing.Color;
+using TextStyle = QuestPDF.Infrastructure.TextStyle;
 
 namespace OblaRo.Reporting
 {
@@ -262,7 +263,7 @@ namespace OblaRo.Reporting
 		{
 			foreach(TranscriptReportDeposition d in report.Depositions)
 			{
-				HighlighterColorKeyInfo colorKey = new HighlighterColorKeyInfo(report.Highlighters.AsReadOnlyArray(), rowHeight:8);
+				HighlighterColorKeyInfo colorKey = new HighlighterColorKeyInfo(report.Highlighters.AsReadOnlyArray());
 
 				c = c.Page(page =>
 				{
@@ -304,7 +305,7 @@ namespace OblaRo.Reporting
 		{
 			foreach(TranscriptReportDeposition d in report.Depositions)
 			{
-				HighlighterColorKeyInfo colorKey = new HighlighterColorKeyInfo(report.Highlighters.AsReadOnlyArray(), rowHeight:8);
+				HighlighterColorKeyInfo colorKey = new HighlighterColorKeyInfo(report.Highlighters.AsReadOnlyArray());
 
 				bool isFirstPageFull = report.IsFirstPageFull && d == report.Depositions[0];
 				if(isFirstPageFull)

@@ -69,7 +69,7 @@ internal static class DesignationReportExtensions
 	{
 		return container.Page(page =>
 		{
-			var colorKey = new HighlighterColorKeyInfo(report.Highlighters.AsReadOnlyArray(), legend: true);
+			var colorKey = new HighlighterColorKeyInfo(report.Highlighters.AsReadOnlyArray());
 
 			var style = report.Style;
 			page.SetPageDefaults();
