@@ -1,0 +1,67 @@
+namespace OblaRo.Graphics
+{
+    public enum BlendMode
+    {
+        Clear,
+        Plus,
+        Screen,
+        Lighten,
+        Exclusion,
+        HardLight,
+        Darken,
+        Difference,
+        ColorBurn,
+        Overlay,
+        Multiply,
+        Modulate,
+        ColorDodge,
+        SoftLight,
+        Hue,
+        Saturation,
+        Color,
+        Luminosity,
+        DestinationIn,
+        DestinationATop,
+        DestinationOut,
+        DestinationOver,
+        SourceIn,
+        SourceATop,
+        SourceOut,
+        SourceOver,
+        Source,
+        Destination,
+        ExclusiveOr
+    }
+
+    public enum StrokeJointStyle
+    {
+        Miter,
+        Round
+    }
+}
+
+namespace OblaRo.Graphics.Text
+{
+    /// <summary>Font weights, lightest first.</summary>
+    public enum TextWeight
+    {
+        Thin = 100,
+        UltraLight = 200,
+        Light = 300,
+        Normal = 400,
+        Medium = 500,
+        SemiBold = 600,
+        Bold = 700,
+        UltraBold = 800,
+        Heavy = 900,
+        UltraHeavy = 950
+    }
+}
+
+namespace OblaRo.Graphics.Geometry
+{
+    public interface IRectangular
+    {
+        Spatial.Extent Bounds { get; }
+    }
+}
