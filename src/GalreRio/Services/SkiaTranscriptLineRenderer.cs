@@ -316,7 +316,7 @@ namespace OblaRo.Services
                         if (startY < emphasizedEndOffset && endY > emphasizedOffset) // Crop to only the portion that overlaps the emphasized height
                         {
                             var sourceY = 0.0F;
-                            var sourceEndY = image.Height;
+                            var sourceEndY = (float)image.Height;
 
                             if (startY < emphasizedOffset)
                             {

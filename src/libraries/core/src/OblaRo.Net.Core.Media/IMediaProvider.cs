@@ -1,0 +1,7 @@
+namespace OblaRo.Media
+{
+    public interface IMediaProvider
+    {
+        IAudiovisualEncoder GetAudiovisualEncoder();
+    }
+}

@@ -1,0 +1,10 @@
+namespace OblaRo.Media
+{
+    public class MediaProvider : IMediaProvider
+    {
+        public IAudiovisualEncoder GetAudiovisualEncoder()
+        {
+            return new FFmpegEncoder();
+        }
+    }
+}
