@@ -1,17 +1,10 @@
-using OblaRo.Transcripts;
-
 namespace OblaRo.Models
 {
-    /// <summary>A stretch of a deposition, bounded by its <see cref="Limit"/>.</summary>
+    /// <summary>One video of a deposition; its limit's start time is where it begins in the deposition's video time.</summary>
     public class DepositionSegment
     {
-        public SegmentLimit Limit { get; set; } = new();
-    }
+        public Deposition? Parent { get; set; }
 
-    public class SegmentLimit
-    {
-        public PageLine FirstPageLine { get; set; }
-
-        public PageLine LastPageLine { get; set; }
+        public Limit Limit { get; set; } = new();
     }
 }
