@@ -18,7 +18,5 @@ namespace OblaRo
         public int Length => End - Begin;
 
         public bool IsEmpty => End < Begin;
-
-        public override string ToString() => $"{Begin}-{End}";
     }
 }
