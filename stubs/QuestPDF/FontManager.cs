@@ -5,15 +5,42 @@ namespace QuestPDF.Drawing
 {
     public static class FontManager
     {
-        private static readonly List<SKTypeface> RegisteredTypefaces = new();
+        private static readonly List<SKTypeface> registeredFaces = new();
+        private static readonly Dictionary<(string? Family, bool Bold), SKTypeface> resolvedFaces = new();
 
-        /// <summary>Registers a font face under its own family name, weight and slant.</summary>
         public static void RegisterFont(Stream stream)
         {
-            var typeface = SKTypeface.FromStream(stream) ?? throw new ArgumentException("The stream holds no font.", nameof(stream));
-            lock (RegisteredTypefaces)
+            using var memory = new MemoryStream();
+            stream.CopyTo(memory);
+            var typeface = SKTypeface.FromData(SKData.CreateCopy(memory.ToArray()))
+                ?? throw new ArgumentException("The stream holds no font that Skia can read.", nameof(stream));
+
+            lock (registeredFaces)
             {
-                RegisteredTypefaces.Add(typeface);
+                registeredFaces.RemoveAll(face => face.FamilyName == typeface.FamilyName
+                    && face.FontWeight == typeface.FontWeight && face.FontSlant == typeface.FontSlant);
+                registeredFaces.Add(typeface);
+                resolvedFaces.Clear();
+            }
+        }
+
+        internal static SKTypeface GetTypeface(string? family, bool bold)
+        {
+            lock (registeredFaces)
+            {
+                if (resolvedFaces.TryGetValue((family, bold), out var typeface))
+                    return typeface;
+
+                var weight = bold ? (int)SKFontStyleWeight.Bold : (int)SKFontStyleWeight.Normal;
+                typeface = registeredFaces
+                    .Where(face => string.Equals(face.FamilyName, family, StringComparison.OrdinalIgnoreCase))
+                    .OrderBy(face => face.FontSlant == SKFontStyleSlant.Upright ? 0 : 1)
+                    .ThenBy(face => Math.Abs(face.FontWeight - weight))
+                    .FirstOrDefault()
+                    ?? SKTypeface.FromFamilyName(family, bold ? SKFontStyle.Bold : SKFontStyle.Normal)
+                    ?? SKTypeface.Default;
+
+                return resolvedFaces[(family, bold)] = typeface;
             }
         }
     }

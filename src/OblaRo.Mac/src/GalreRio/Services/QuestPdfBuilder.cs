@@ -14,9 +14,9 @@ namespace OblaRo.Services;
 public class QuestPdfBuilder : ServiceBase, IPdfBuilder {
 
 	public QuestPdfBuilder(Lazy<IOblaRoContext> oblaRoContext) : base(oblaRoContext) {
-		Settings.DocumentLayoutExceptionThreshold = 100000;
-		Settings.EnableCaching = true;
-		Settings.EnableDebugging = false;
+		QuestPDF.Settings.DocumentLayoutExceptionThreshold = 100000;
+		QuestPDF.Settings.EnableCaching = true;
+		QuestPDF.Settings.EnableDebugging = false;
 	}
 
 	/// <summary>
@@ -63,7 +63,7 @@ public class QuestPdfBuilder : ServiceBase, IPdfBuilder {
 		try {
 			doc.Open();
 			foreach (var srcPages in pages.GroupBy( p => p.Path )) {
-				var reader = new PdfReader( srcPages.Key, status.CancellationToken );
+				var reader = new PdfReader( srcPages.Key );
 				try {
 					foreach (var srcPage in srcPages) {
 						if (!pageIndices.TryGetValue(srcPage, out var destPageIndex))
