@@ -4,7 +4,6 @@ using OblaRo.Extensions;
 using OblaRo.Spatial;
 using OblaRo.Drawing;
 using OblaRo.IO;
-using CPath = OblaRo.IO.Path;
 using OblaRo.Settings;
 using OblaRo.Collections;
 

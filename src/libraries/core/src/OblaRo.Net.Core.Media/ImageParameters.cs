@@ -1,0 +1,12 @@
+namespace OblaRo.Media
+{
+    public interface IImageParameters
+    {
+        IImageSource Source { get; }
+    }
+
+    public class ImageParameters : IImageParameters
+    {
+        public IImageSource Source { get; set; }
+    }
+}
