@@ -82,7 +82,7 @@ namespace OblaRo.Drawing
         }
 
         /// <summary>Marks this drawing and its ancestors as changed, so every renderer draws them again.</summary>
-        public void InvalidateRender()
+        internal void InvalidateRender()
         {
             for (var drawing = this; drawing is not null; drawing = drawing.Parent)
             {

@@ -62,7 +62,7 @@ namespace OblaRo.Drawing
             return new Color(alpha, ToByte(r + m), ToByte(g + m), ToByte(b + m));
         }
 
-        internal static byte ToByte(float value)
+        private static byte ToByte(float value)
         {
             return (byte)MathF.Round(Math.Clamp(value, 0, 1) * 255);
         }

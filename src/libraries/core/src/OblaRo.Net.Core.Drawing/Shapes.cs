@@ -22,11 +22,6 @@ namespace OblaRo.Drawing
 
         public Point this[int index] => _points[index];
 
-        public void Add(Point point)
-        {
-            _points.Add(point);
-        }
-
         public int IndexOf(Point item)
         {
             return _points.IndexOf(item);

@@ -55,7 +55,7 @@ namespace OblaRo.Spatial
             return new Point(point.X * M11 + point.Y * M21 + OffsetX, point.X * M12 + point.Y * M22 + OffsetY);
         }
 
-        public Matrix Invert()
+        internal Matrix Invert()
         {
             var determinant = M11 * M22 - M12 * M21;
             if (determinant == 0)
@@ -85,7 +85,7 @@ namespace OblaRo.Spatial
         public IMatrix Inverse => Matrix.Invert();
 
         /// <summary>How much the transform stretches lengths along the y axis.</summary>
-        public float VerticalScale => MathF.Sqrt(Matrix.M21 * Matrix.M21 + Matrix.M22 * Matrix.M22);
+        internal float VerticalScale => MathF.Sqrt(Matrix.M21 * Matrix.M21 + Matrix.M22 * Matrix.M22);
     }
 
     public readonly struct ScaleTranslateMatrix : IMatrix

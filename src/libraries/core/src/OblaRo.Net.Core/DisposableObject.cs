@@ -8,15 +8,15 @@ namespace OblaRo
     {
         private readonly object _sync = new();
 
-        public bool IsDisposed { get; private set; }
+        private bool _isDisposed;
 
         public void Dispose()
         {
-            if (IsDisposed)
+            if (_isDisposed)
             {
                 return;
             }
-            IsDisposed = true;
+            _isDisposed = true;
             Dispose(true);
             GC.SuppressFinalize(this);
         }
