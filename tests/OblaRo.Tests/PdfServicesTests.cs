@@ -55,8 +55,8 @@ namespace OblaRo.Tests
             Assert.Equal((1584, 792), ((int)Math.Round(pages[0].Width), (int)Math.Round(pages[0].Height)));
             Assert.Equal((264, 792), ((int)Math.Round(pages[1].Width), (int)Math.Round(pages[1].Height)));
             var image = Assert.Single(pages[1].GetImages());
-            Assert.Equal(264, image.Bounds.Width, 1);
-            Assert.Equal(792, image.Bounds.Height, 1);
+            Assert.Equal(264, image.BoundingBox.Width, 1);
+            Assert.Equal(792, image.BoundingBox.Height, 1);
             Assert.Contains("images.pdf", status.Message);
             Assert.Equal(0.5f, status.PercentComplete, 3);
         }

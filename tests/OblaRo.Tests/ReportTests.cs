@@ -64,7 +64,7 @@ namespace OblaRo.Tests
             AssertHas(table, "Page/Line", "Source", "ID", "12:3 - 12:5", "DOE-0314 (1:05)", "Where were you that night?",
                 "Total Time: 1:45", "Documents linked to video:", "EX-101", "Page 2/2");
             Assert.Equal(Red, ColorOf(table, "Where"));
-            Assert.Contains(table.ExperimentalAccess.Paths, p => p.IsFilled && Rgb(p.FillColor) == (105, 105, 105));
+            Assert.Contains(table.Paths, p => p.IsFilled && Rgb(p.FillColor) == (105, 105, 105));
         }
 
         [Fact]
@@ -133,8 +133,8 @@ namespace OblaRo.Tests
             Assert.False(Has(second, "Line 1-1 of"));
             Assert.False(Has(second, "Line 3-1 of"));
             var marked = Find(second, "Line 2-3");
-            Assert.Contains(second.ExperimentalAccess.Paths, p => p.IsFilled && Rgb(p.FillColor) == (200, 0, 0) && p.GetBoundingRectangle()?.Right < marked.Left);
-            Assert.Contains(second.ExperimentalAccess.Paths, p => p.IsFilled && Rgb(p.FillColor) == (255, 128, 128) && Overlaps(p.GetBoundingRectangle(), marked));
+            Assert.Contains(second.Paths, p => p.IsFilled && Rgb(p.FillColor) == (200, 0, 0) && p.GetBoundingRectangle()?.Right < marked.Left);
+            Assert.Contains(second.Paths, p => p.IsFilled && Rgb(p.FillColor) == (255, 128, 128) && Overlaps(p.GetBoundingRectangle(), marked));
         }
 
         [Theory]
