@@ -81,6 +81,8 @@ namespace OblaRo.Tests
             var commands = new Commands.Commands();
             commands.Register(new Command("Locked Command", CommandCategory.General, "F1") { IsHotkeyReadOnly = true });
             commands.Register(new Command("Unbound Command", CommandCategory.General, ""));
+            commands.Register(new Command("Mark Exhibit", CommandCategory.Designation, "Ctrl+E"));
+            commands.Register(new Command("Mark Exhibit (Alternate)", CommandCategory.Designation, "F9"));
 
             new QuestPdfHotkeyCardGenerator(commands, _context).Generate(Path.Combine(_folder, "card"), new ExecutionStatus());
 
@@ -89,7 +91,7 @@ namespace OblaRo.Tests
             Assert.Equal((792, 612), ((int)Math.Round(page.Width), (int)Math.Round(page.Height)));
             var text = string.Join(" ", page.GetWords().Select(w => w.Text));
             foreach (var expected in new[] { "GENERAL COMMANDS", "ANNOTATION COMMANDS", "PRESENTATION COMMANDS", "DESIGNATION COMMANDS",
-                "MEDIA COMMANDS", "PLAYBACK COMMANDS", "Open Case Ctrl+O", "Right or", "Page Down", "Undo Presentation", "Ctrl+Z", "Esc (2×)" })
+                "MEDIA COMMANDS", "PLAYBACK COMMANDS", "Open Case Ctrl+O", "Right or", "Page Down", "Mark Exhibit Ctrl+E or F9", "Undo Presentation", "Ctrl+Z", "Esc (2×)" })
             {
                 Assert.Contains(expected, text);
             }

@@ -51,6 +51,7 @@ namespace QuestPDF.Layout
         {
             public readonly List<Piece> Pieces = new();
             public float Width, Ascent, Height;
+            public bool Wrapped;
         }
 
         [GeneratedRegex(@"\n|[^\S\n]+|\S+")]
@@ -142,7 +143,7 @@ namespace QuestPDF.Layout
                 }
             }
 
-            foreach (var line in lines.Where(line => line.Pieces.Count > 0 && line.Pieces[^1].Span.Inline == null))
+            foreach (var line in lines.Where(line => line.Wrapped && line.Pieces[^1].Span.Inline == null))
             {
                 var last = line.Pieces[^1];
                 last.Width = last.Span.Paint.MeasureText(last.Text.TrimEnd());
@@ -177,6 +178,7 @@ namespace QuestPDF.Layout
             {
                 if (isSpace)
                     return;
+                line.Wrapped = true;
                 lines.Add(line = new Line());
             }
             Grow(line, ascent, height, span.Inline == null ? span.LineHeight : 1);
