@@ -104,7 +104,11 @@ namespace OblaRo.Media
 
             public SkiaRenderCacheEntry Clone()
             {
-                return new SkiaRenderCacheEntry(Image, NormalizedBounds, MediaResolution, Rotation);
+                var image = SKImage.Create(Image.Info);
+                using (var pixels = image.PeekPixels())
+                    Image.ReadPixels(pixels);
+
+                return new SkiaRenderCacheEntry(image, NormalizedBounds, MediaResolution, Rotation);
             }
 
             public bool Matches(Extent normalizedBounds, SizeI mediaResolution, float rotation, bool matchLargerEntries = false)
