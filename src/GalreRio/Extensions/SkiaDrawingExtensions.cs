@@ -355,6 +355,7 @@ namespace OblaRo.Extensions
                     var viewportRect = new Extent(Point.Origin, viewport.FullSize);
 
                     var viewportSKRect = viewportRect.ToSKRect();
+                    canvas.Save();
                     canvas.ClipRect(viewportSKRect, SKClipOperation.Intersect);
 
                     // image is to be rotated after being clipped
@@ -420,6 +421,7 @@ namespace OblaRo.Extensions
                     }
 
                     canvas.SetMatrix(state);
+                    canvas.Restore();
 
                     return;
                 }
