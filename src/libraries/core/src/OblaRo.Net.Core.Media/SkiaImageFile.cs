@@ -146,7 +146,7 @@ public class SkiaImageFile : MediaFile<IImageMedia>, IImageFile
         var tempPath = FileManager.GetFirstAvailableFilePath(System.IO.Path.ChangeExtension(Path, ".stamping" + ext));
 
         using (var final = surface.Snapshot())
-        using (var data2 = final.Encode(GetSKEncodedImageFormat(), 100))
+        using (var data2 = final.Encode(GetSKEncodedImageFormat(), 100) ?? EncodeBmp(final))
         using (var stream = new FileStream(tempPath, FileMode.CreateNew))
         {
             data2.SaveTo(stream);
@@ -163,6 +163,29 @@ public class SkiaImageFile : MediaFile<IImageMedia>, IImageFile
         if (ext == ".jpg") return SKEncodedImageFormat.Jpeg;
         if (ext == ".bmp") return SKEncodedImageFormat.Bmp;
         throw new InvalidOperationException("Image format not supported by this API.");
+    }
+
+    /// <summary>Writes a 32-bit top-down BMP, the one format of <see cref="GetSKEncodedImageFormat"/> that Skia cannot encode.</summary>
+    private static SKData EncodeBmp(SKImage image)
+    {
+        using var bitmap = new SKBitmap(new SKImageInfo(image.Width, image.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul));
+        image.ReadPixels(bitmap.Info, bitmap.GetPixels(), bitmap.RowBytes, 0, 0);
+        var pixels = bitmap.Bytes;
+
+        using var stream = new MemoryStream();
+        using (var writer = new BinaryWriter(stream))
+        {
+            writer.Write((byte)'B');
+            writer.Write((byte)'M');
+            foreach (var value in new[] { 54 + pixels.Length, 0, 54, 40, image.Width, -image.Height })
+                writer.Write(value);
+            writer.Write((short)1);
+            writer.Write((short)32);
+            foreach (var value in new[] { 0, pixels.Length, 0, 0, 0, 0 })
+                writer.Write(value);
+            writer.Write(pixels);
+        }
+        return SKData.CreateCopy(stream.ToArray());
     }
     #endregion
 
