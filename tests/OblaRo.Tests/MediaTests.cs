@@ -142,13 +142,14 @@ namespace OblaRo.Tests
 
             var copy = new SkiaRenderCache();
             cache.CopyTo(copy);
-            Assert.True(copy.TryGetImage(bounds, new SizeI(100, 50), 90, out _));
+            Assert.True(copy.TryGetImage(bounds, new SizeI(100, 50), 90, out var copied));
 
             cache.ClearDirtyRect();
             Assert.False(cache.TryGetDirtyRect(out _));
             Assert.False(cache.IsEmpty);
             cache.Clear();
             Assert.True(cache.IsEmpty);
+            Assert.NotEqual(IntPtr.Zero, copied.Handle);
         }
 
         [Fact]
@@ -191,7 +192,9 @@ namespace OblaRo.Tests
             writer.Write("BM"u8.ToArray());
             foreach (var value in new[] { 54 + pixelBytes, 0, 54, 40, width, height, 0x200001, 0, pixelBytes, 0, 0, 0, 0 })
                 writer.Write(value);
-            writer.Write(new byte[pixelBytes]);
+            for (var row = 0; row < height; row++)
+                for (var x = 0; x < width; x++)
+                    writer.Write(row < height / 2 ? 0xFF0000FFu : 0xFFFF0000u);
             return path;
         }
 
@@ -244,6 +247,15 @@ namespace OblaRo.Tests
             var before = File.ReadAllBytes(turned.Path!);
             await turned.Rotate(new Angle(0));
             Assert.Equal(before, File.ReadAllBytes(turned.Path!));
+
+            var bmp = new SkiaImageFile(PathOf("read.bmp"), _context);
+            await bmp.Rotate(new Angle(90));
+            using (var codec = SKCodec.Create(bmp.Path))
+            using (var bitmap = SKBitmap.Decode(codec))
+            {
+                Assert.Equal((SKEncodedImageFormat.Bmp, 10, 20), (codec.EncodedFormat, bitmap.Width, bitmap.Height));
+                Assert.Equal((SKColors.Red, SKColors.Blue), (bitmap.GetPixel(8, 10), bitmap.GetPixel(1, 10)));
+            }
 
             var jpeg = new SkiaImageFile(PathOf("read.jpg"), _context);
             await jpeg.Rotate(new Angle(180));
@@ -299,6 +311,17 @@ namespace OblaRo.Tests
                 Assert.Equal((SKColors.Red, SKColors.Blue), (bitmap.GetPixel(red.Item1, red.Item2), bitmap.GetPixel(blue.Item1, blue.Item2)));
                 Assert.Equal(SKColors.White, bitmap.GetPixel(45, 25));
             }
+
+            brush.Rotation = 0;
+            var stacked = new CanvasDrawing { Shape = new Rectangle(new Extent(0, 0, 60, 40)) };
+            foreach (var top in new[] { 0f, 20f })
+            {
+                var image = new CanvasDrawing { Shape = new Rectangle(new Extent(0, 0, 40, 20)), Style = new FilledStyle { Fill = brush } };
+                image.Transforms.ToParent = new Matrix(1, 0, 0, 1, 0, top);
+                stacked.Children.Add(image);
+            }
+            using (var bitmap = Draw(canvas => canvas.DrawUntransformed(stacked, new ExtentCollection())))
+                Assert.Equal((SKColors.Red, SKColors.Blue), (bitmap.GetPixel(20, 22), bitmap.GetPixel(20, 38)));
         }
     }
 }
