@@ -14,14 +14,14 @@ namespace OblaRo.Extensions
 
     public static class SkiaDrawingExtensions
     {
-        public static bool IsSkiaImage(this CanvasDrawing i)
+        public static bool IsSkiaImage(this CanvasDrawing drawing)
         {
-            return ((i?.GetFill() as MediaBrush)?.Media is ISkiaImageMedia);
+            return ((drawing?.GetFill() as MediaBrush)?.Media is ISkiaImageMedia);
         }
 
-        public static bool IsSkiaRenderable(this CanvasDrawing i)
+        public static bool IsSkiaRenderable(this CanvasDrawing drawing)
         {
-            return (i != null && IsSkiaImage(i)) || ((i?.IsBlended() ?? false) && (i?.Parent is { } && i.Parent.IsSkiaImage()));
+            return (drawing != null && IsSkiaImage(drawing)) || ((drawing?.IsBlended() ?? false) && (drawing?.Parent is { } && drawing.Parent.IsSkiaImage()));
         }
 
         public static bool DrawUntransformed(this SKCanvas canvas, CanvasDrawing drawing, ExtentCollection invalidatedRegions)
@@ -75,12 +75,12 @@ namespace OblaRo.Extensions
                 }
             }
 
-            var pmatHead = canvas.TotalMatrix;
+            var parentMatrix = canvas.TotalMatrix;
             // check isroot 
             if (!isRoot || !parameters.DoNotTransformRoot)
             {
                 var mat = drawing.Transforms.ToParent.ToSKMatrix();
-                canvas.SetMatrix(pmatHead.PreConcat(mat));
+                canvas.SetMatrix(parentMatrix.PreConcat(mat));
             }
             try
             {
@@ -103,15 +103,15 @@ namespace OblaRo.Extensions
                         
                         if (style.HasStroke())
                         {
-                            var drawing_style = style;
-                            if (drawing_style is FilledStyle fillstyle)
+                            var strokeStyle = style;
+                            if (strokeStyle is FilledStyle fillstyle)
                             {
                                 var clone = (FilledStyle)fillstyle.Clone(deep: true);
                                 clone.Fill = null;
-                                drawing_style = clone;
+                                strokeStyle = clone;
                             }
 
-                            using var path = shape.ToSkPath(drawing_style, out var paint);
+                            using var path = shape.ToSkPath(strokeStyle, out var paint);
                             using (paint)
                             {
                                 paint.IsAntialias = true;
@@ -126,10 +126,10 @@ namespace OblaRo.Extensions
                 }
                 else if (drawing is TextDrawing tdrawing)
                 {
-                    var cvs = tdrawing.Canvas; // Text canvas
-                    if (cvs != null)
+                    var textCanvas = tdrawing.Canvas;
+                    if (textCanvas != null)
                     {
-                        using var img = RenderedTextDrawingCache.GetRenderedTextDrawing(tdrawing, cvs);
+                        using var img = RenderedTextDrawingCache.GetRenderedTextDrawing(tdrawing, textCanvas);
 
                         var pt = tdrawing.Bounds.TopLeft.ToSKPoint();
                         canvas.DrawImage(img.Image, pt);
@@ -151,7 +151,7 @@ namespace OblaRo.Extensions
 
                         canvas.DrawText(tdrawing.Text, x, y, paint);
 
-                        if (tdrawing.Style is TextStyle style1 && style1.Format.IsUnderlined)
+                        if (tdrawing.Style is TextStyle textStyle && textStyle.Format.IsUnderlined)
                         {
                             var width = paint.MeasureText(tdrawing.Text);
                             var ypos = y + (metrics.UnderlinePosition ?? 1);
@@ -166,11 +166,11 @@ namespace OblaRo.Extensions
 
                     if (style is FilledStyle filledStyle)
                     {
-                        var fillb = filledStyle.Fill;
-                        var pathb = filledStyle.Stroke?.Brush;
-                        if (fillb is { } && pathb is { })
+                        var fillBrush = filledStyle.Fill;
+                        var strokeBrush = filledStyle.Stroke?.Brush;
+                        if (fillBrush is { } && strokeBrush is { })
                         {
-                            if (fillb.PredominantColor != pathb.PredominantColor)
+                            if (fillBrush.PredominantColor != strokeBrush.PredominantColor)
                             {
                                 // draw background so outlines don't overlap
                                 var clone = shape.Clone(deep: true);
@@ -180,15 +180,13 @@ namespace OblaRo.Extensions
                                     rect.CornerRadius *= 0.75f;
                                 }
 
-                                using var fillpath = clone.ToSkPath(style, out var nothing);
-                                nothing.Dispose();
+                                using var fillpath = clone.ToSkPath(style);
                                 using (var fp = style.ToSKPaintFill())
                                 {
                                     fp.IsAntialias = true;
                                     canvas.DrawPath(fillpath, fp);
 
-                                    using var strokepath = clone.ToSkPath(style, out var nothing1);
-                                    nothing1.Dispose();
+                                    using var strokepath = clone.ToSkPath(style);
 
                                     using (var sp = style.ToSKPaintStroke())
                                     {
@@ -255,7 +253,7 @@ namespace OblaRo.Extensions
             }
             finally
             {
-                canvas.SetMatrix(pmatHead);
+                canvas.SetMatrix(parentMatrix);
             }
         }
 
@@ -302,16 +300,16 @@ namespace OblaRo.Extensions
                 var pts = h.Shape.ToSkPointsClosed();
                 if (pts.Count == 0) continue;
 
-                var handle = new SKPath();
-                handle.MoveTo(pts[0]);
+                var outline = new SKPath();
+                outline.MoveTo(pts[0]);
 
                 foreach (var p in pts.Skip(1))
                 {
-                    handle.LineTo(p.X, p.Y);
+                    outline.LineTo(p.X, p.Y);
                 }
 
-                handle.Close();
-                path = path.Op(handle, SKPathOp.Union);
+                outline.Close();
+                path = path.Op(outline, SKPathOp.Union);
             }
 
             canvas.DrawPath(path, paint);
@@ -332,8 +330,8 @@ namespace OblaRo.Extensions
                     // draw a little sampling outside the regions so that
                     // the sampling doesn't cut off edges when transformed
 
-                    var p = media.Size.ToPoint() / 2;
-                    var rotmat = Matrix.CreateRotationMatrix(-rotation, p);
+                    var center = media.Size.ToPoint() / 2;
+                    var rotmat = Matrix.CreateRotationMatrix(-rotation, center);
 
                     var points = regions.ToPoints().SelectToArray(p => p.Transform(rotmat));
                     var thicknessLeft = Math.Abs(regions.Left - points.Min(p => p.X));
@@ -354,9 +352,8 @@ namespace OblaRo.Extensions
                     var mediaBounds = new Extent(Point.Origin, media.Resolution.ToSize());
                     var viewportRect = new Extent(Point.Origin, viewport.FullSize);
 
-                    var viewportSKRect = viewportRect.ToSKRect();
                     canvas.Save();
-                    canvas.ClipRect(viewportSKRect, SKClipOperation.Intersect);
+                    canvas.ClipRect(viewportRect.ToSKRect(), SKClipOperation.Intersect);
 
                     // image is to be rotated after being clipped
 

@@ -16,9 +16,8 @@ namespace OblaRo.Extensions
     public static SKImage Resize ( this SKImage source, SizeI newSize )
     {
       using ( SKSurface scaledSurface = SKSurface.Create ( new SKImageInfo ( newSize.Width, newSize.Height ) ) )
-      using ( SKPaint paint = new SKPaint () )
       {
-        scaledSurface.Canvas.DrawImage ( source, ( SKRectI ) new SKRectI ( 0, 0, newSize.Width, newSize.Height ), null );
+        scaledSurface.Canvas.DrawImage ( source, new SKRectI ( 0, 0, newSize.Width, newSize.Height ), null );
 
         scaledSurface.Canvas.Flush ();
 
@@ -38,22 +37,22 @@ namespace OblaRo.Extensions
       {
         Point origin = rotatedBounds.Center;
 
-        SKMatrix preConcat = canvas.TotalMatrix,
+        SKMatrix currentMatrix = canvas.TotalMatrix,
                  rotationMatrix = SKMatrix.CreateRotationDegrees ( rotation, origin.X, origin.Y ),
-                 newMat = preConcat.PreConcat ( rotationMatrix );
+                 newMat = currentMatrix.PreConcat ( rotationMatrix );
 
-        bool leftOrRight = rotation.IsBetween ( 45, 135 ),
-             rightOrLeft = rotation.IsBetween ( 225, 315 );
+        bool quarterTurn = rotation.IsBetween ( 45, 135 ),
+             threeQuarterTurn = rotation.IsBetween ( 225, 315 );
 
-        if ( leftOrRight || rightOrLeft )
+        if ( quarterTurn || threeQuarterTurn )
         {
-          float c = leftOrRight ? rotatedBounds.Center.X : rotatedBounds.Center.Y;
+          float c = quarterTurn ? rotatedBounds.Center.X : rotatedBounds.Center.Y;
 
           origin = new Point ( c, c );
 
           rotationMatrix = SKMatrix.CreateRotationDegrees ( rotation, origin.X, origin.Y );
 
-          newMat = preConcat.PreConcat ( rotationMatrix );
+          newMat = currentMatrix.PreConcat ( rotationMatrix );
 
           SKMatrix fitScale = SKMatrix.CreateScale ( 1 / rotatedBounds.Aspect.Ratio, rotatedBounds.Aspect.Ratio );
 
@@ -151,7 +150,7 @@ namespace OblaRo.Extensions
 
     public static SKColor? ToSKColor ( this Color? color )
     {
-      return color.HasValue ? ( SKColor? ) color.Value.ToSKColor () : null;
+      return color.HasValue ? color.Value.ToSKColor () : null;
     }
 
     public static SKPoint ToSKPoint ( this Point point )
@@ -209,29 +208,29 @@ namespace OblaRo.Extensions
     {
       paint = style.ToSKPaint ();
 
-      int extrapolate = 64;
+      int segments = 64;
 
       switch ( shape )
       {
         case Ellipse ellipse:
-          return ( ellipse.ToOutline ( extrapolate ).Points.ReadOnly as IReadOnlyArray<Point> ).ToSkPath ( true );
+          return ellipse.ToOutline ( segments ).Points.ReadOnly.ToSkPath ( true );
         case Rectangle rectangle:
-          return ( rectangle.ToOutline ( extrapolate ).Points.ReadOnly as IReadOnlyArray<Point> ).ToSkPath ( true );
+          return rectangle.ToOutline ( segments ).Points.ReadOnly.ToSkPath ( true );
         case Arrow arrow:
           float thickness = ( style as StrokedStyle )?.Stroke?.Thickness ?? 0f;
 
-          IReadOnlyArray<Point> pts = ( arrow.ToOutline ( thickness ).Points.ReadOnly as IReadOnlyArray<Point> );
+          IReadOnlyArray<Point> pts = arrow.ToOutline ( thickness ).Points.ReadOnly;
           paint.Style = SKPaintStyle.StrokeAndFill;
 
-          bool reverseWinding = ( shape as Line ) is Line l && l.Head.Y < l.Tail.Y;
+          bool reverseWinding = arrow.Head.Y < arrow.Tail.Y;
 
           return pts.ToSkPath ( true, reverseWinding );
         case Line line:
-          return ( ( Shape )line ).Points.ToSkPath ( false );
+          return line.Points.ToSkPath ( false );
         case Polyline polyline:
-          return ( polyline.Points.ReadOnly as IReadOnlyArray<Point> ).ToSkPath ( false );
+          return polyline.Points.ReadOnly.ToSkPath ( false );
         case Polygon polygon:
-          return ( polygon.Points.ReadOnly as IReadOnlyArray<Point> ).ToSkPath ( true );
+          return polygon.Points.ReadOnly.ToSkPath ( true );
         default:
           return new SKPath ();
       }
@@ -239,14 +238,14 @@ namespace OblaRo.Extensions
 
     public static IReadOnlyArray<SKPoint> ToSkPointsClosed ( this Shape shape )
     {
-      int extrapolate = 64;
+      int segments = 64;
 
       switch ( shape )
       {
         case Ellipse ellipse:
-          return ellipse.ToOutline ( extrapolate ).Points.ReadOnly.ToSkPoints ();
+          return ellipse.ToOutline ( segments ).Points.ReadOnly.ToSkPoints ();
         case Rectangle rectangle:
-          return rectangle.ToOutline ( extrapolate ).Points.ReadOnly.ToSkPoints ();
+          return rectangle.ToOutline ( segments ).Points.ReadOnly.ToSkPoints ();
         case Polyline polyline:
           return polyline.Points.ReadOnly.ToSkPoints ();
         case Polygon polygon:
@@ -343,9 +342,6 @@ namespace OblaRo.Extensions
       if ( stroke == null || !style.HasStroke () )
         return false;
 
-      paint.Style = ( paint.Style == SKPaintStyle.Fill ) ? SKPaintStyle.StrokeAndFill : SKPaintStyle.Stroke;
-      paint.IsStroke = true;
-
       paint.Style = SKPaintStyle.StrokeAndFill;
       paint.IsStroke = true;
 
@@ -353,10 +349,9 @@ namespace OblaRo.Extensions
       paint.StrokeJoin = stroke.JointStyle.ToSKStrokeJoin ();
       paint.StrokeCap = stroke.JointStyle.ToSKStrokeCap ();
 
-      if ( stroke?.Brush is SolidColorBrush scb )
+      if ( stroke.Brush is SolidColorBrush scb )
       {
-        Color color = scb.Color.MultiplyOpacity ( style.Opacity );
-        paint.Color = color.ToSKColor ();
+        paint.Color = scb.Color.MultiplyOpacity ( style.Opacity ).ToSKColor ();
       }
       return true;
     }
@@ -370,8 +365,7 @@ namespace OblaRo.Extensions
 
       if ( style.Fill  is SolidColorBrush scb )
       {
-        Color color = scb.Color.MultiplyOpacity ( style.Opacity );
-        paint.Color = color.ToSKColor ();
+        paint.Color = scb.Color.MultiplyOpacity ( style.Opacity ).ToSKColor ();
       }
 
       return true;

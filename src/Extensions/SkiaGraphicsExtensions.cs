@@ -65,7 +65,7 @@ namespace OblaRo.Extensions
 
     public static SKColor? ToSKColor ( this Graphics.Color? color )
     {
-      return color.HasValue ? ( SKColor? ) color.Value.ToSKColor () : null;
+      return color.HasValue ? color.Value.ToSKColor () : null;
     }
 
     public static SKBlendMode ToSKBlendMode ( this Graphics.BlendMode b )

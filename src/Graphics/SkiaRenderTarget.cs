@@ -42,8 +42,7 @@ namespace OblaRo.Graphics
     public virtual void EncodeAsImage(Stream destination,
       ImageEncoding encoding = default)
     {
-      var maybeSurface = Surface;
-      if (maybeSurface is not {} surface)
+      if (Surface is not {} surface)
       {
         throw new InvalidOperationException("No content has been rendered.");
       }

@@ -115,10 +115,7 @@ public class SkiaRenderer : Renderer
       return;
     }
 
-    var color = Colors.White;
-    var solidFill = new SKPaint { Color = color.ToSKColor()};
-
-    using var fill = solidFill;
+    using var fill = new SKPaint { Color = Colors.White.ToSKColor()};
     canvas.DrawRect(
          bounds.Left, bounds.Top,
          bounds.Width, bounds.Height,
@@ -131,9 +128,7 @@ public class SkiaRenderer : Renderer
 
   protected void RenderTestInternal(IDrawing drawing, SKCanvas canvas)
   {
-    var color = new SKPaint { Color = GetNextColor().ToSKColor()};
-
-    using var paint = color;
+    using var paint = new SKPaint { Color = GetNextColor().ToSKColor()};
     canvas.DrawOval(960, 540, radiusX, radiusY, paint);
     radiusX += radiusXOffset;
     if (radiusX < 420 || radiusX > 960)
