@@ -76,9 +76,9 @@ namespace OblaRo.Media
         }
         protected override Task OpenInternal(IExecutionStatus status)
         {
-            return TaskHelper.InvokeAndReturnAsTask(OpenInternal2, status);
+            return TaskHelper.InvokeAndReturnAsTask(LoadImage, status);
         }
-        private void OpenInternal2(IExecutionStatus status)
+        private void LoadImage(IExecutionStatus status)
         {
             SKImage image;
             using (Lock())
@@ -93,13 +93,12 @@ namespace OblaRo.Media
 
             Stream stream = null;
 
-            var pi = Parameters;
-            var ss = pi.Source;
-            var pathString = ss.Path;
+            var source = Parameters.Source;
+            var pathString = source.Path;
 
             if (MediaContext.FileManager.IsFile(pathString))
             {
-                stream = ss.GetImage(pi, verticalResolution, status.CancellationToken);
+                stream = source.GetImage(Parameters, verticalResolution, status.CancellationToken);
             }
 
             stream.IsNotNull();
@@ -127,9 +126,9 @@ namespace OblaRo.Media
 
                     if (streamHeight > verticalResolution + 360)
                     {
-                        var w = verticalResolution;
-                        var h = (w * outSize.Aspect.Ratio).ToInt32();
-                        outSize = MediaContext.GetNearestMediaResolution(new SizeI(h, w));
+                        var height = verticalResolution;
+                        var width = (height * outSize.Aspect.Ratio).ToInt32();
+                        outSize = MediaContext.GetNearestMediaResolution(new SizeI(width, height));
                     }
 
                     if (streamHeight > outSize.Height)
@@ -159,11 +158,8 @@ namespace OblaRo.Media
 
             image.IsNotNull();
 
-            var maxX = image.Width;
-            var maxY = image.Height;
-
-            ((int)maxX).IsBetween(1, int.MaxValue, "bmpWidth");
-            ((int)maxY).IsBetween(1, int.MaxValue, "bmpHeight");
+            image.Width.IsBetween(1, int.MaxValue, "bmpWidth");
+            image.Height.IsBetween(1, int.MaxValue, "bmpHeight");
         }
         protected override Task CloseInternal()
         {

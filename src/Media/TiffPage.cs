@@ -39,7 +39,7 @@ namespace OblaRo.Media
         {
             return Task.CompletedTask;
         }
-        public ExhibitStickerSettings GetStampSettings(string s)
+        public ExhibitStickerSettings GetStampSettings(string name)
         {
             return null;
         }
@@ -87,9 +87,8 @@ namespace OblaRo.Media
                     Buffer.BlockCopy(pixelInts, 0, pixelBytes, 0, pixelBytes.Length);
                     using var inStream = new MemoryStream(pixelBytes);
 
-                    var verticalResolution = maxVerticalResolution;
-                    var pageHorzRes = (verticalResolution * tiffSize.Aspect.Ratio).ToInt32();
-                    var pageSize = new SizeI(pageHorzRes, verticalResolution);
+                    var pageHorzRes = (maxVerticalResolution * tiffSize.Aspect.Ratio).ToInt32();
+                    var pageSize = new SizeI(pageHorzRes, maxVerticalResolution);
                     pageSize = MediaContext.GetNearestMediaResolution(pageSize);
 
                     inStream.Seek(0, SeekOrigin.Begin);

@@ -54,7 +54,6 @@ namespace OblaRo.Media
 
             using (var image = SKImage.FromPixelCopy(inImageInfo, inStream))
             using (var surface = SKSurface.Create(outImageInfo))
-            using (var paint = new SKPaint())
             {
                 surface.Canvas.DrawImage(image, new SKRectI(0, 0, outResolution.Width, outResolution.Height)); 
                 surface.Canvas.Flush();

@@ -83,14 +83,14 @@ public class SkiaImageFile : MediaFile<IImageMedia>, IImageFile
 
         // encode in the file's format
         using var final = surface.Snapshot();
-        using var data2 = final.Encode(GetSKEncodedImageFormat(), 100);
+        using var encoded = final.Encode(GetSKEncodedImageFormat(), 100);
 
         var ext = System.IO.Path.GetExtension(Path);
         var tempPath = FileManager.GetFirstAvailableFilePath(System.IO.Path.ChangeExtension(Path, ".stamping" + ext));
 
         using (var stream = new FileStream(tempPath, FileMode.CreateNew))
         {
-            data2.SaveTo(stream);
+            encoded.SaveTo(stream);
         }
 
         await MediaContext.UnloadMedia(Path);
@@ -146,10 +146,10 @@ public class SkiaImageFile : MediaFile<IImageMedia>, IImageFile
         var tempPath = FileManager.GetFirstAvailableFilePath(System.IO.Path.ChangeExtension(Path, ".stamping" + ext));
 
         using (var final = surface.Snapshot())
-        using (var data2 = final.Encode(GetSKEncodedImageFormat(), 100) ?? EncodeBmp(final))
+        using (var encoded = final.Encode(GetSKEncodedImageFormat(), 100) ?? EncodeBmp(final))
         using (var stream = new FileStream(tempPath, FileMode.CreateNew))
         {
-            data2.SaveTo(stream);
+            encoded.SaveTo(stream);
         }
 
         await MediaContext.UnloadMedia(Path);
