@@ -16,9 +16,9 @@ public static class ObjectionReportDocumentExtensions {
 			page.DefaultTextStyle(t => t.FontFamily("Source Sans Pro").FontSize(10));
 			page.Header(report);
 			page.Footer(report);
-			page.Content().Column(C => {
-				C.Item().ObjectionsTable(report);
-				C.Item().BorderTop(1).BorderColor("#CCC").Row(r => {
+			page.Content().Column(c => {
+				c.Item().ObjectionsTable(report);
+				c.Item().BorderTop(1).BorderColor("#CCC").Row(r => {
 					r.RelativeItem().PaddingTop(30).AlignCenter().SummaryRow(report);
 				});
 			});
@@ -76,11 +76,9 @@ public static class ObjectionReportDocumentExtensions {
 						r.AutoItem().Column(cc => {
 							cc.Item().PaddingBottom(1).AlignCenter().Text("Colors:").FontSize(12);
 							cc.Item().Height(2).PaddingBottom(2).BorderColor("#000").BorderTop(1);
-							var totalDuration = TimeSpan.Zero;
-							foreach (var hls in report.Highlighters) {
-								var foregroundColor = hls.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
-								cc.Item().AlignCenter().Text(hls.Name).FontSize(12).FontColor(foregroundColor.Hex);
-								totalDuration += hls.Duration;
+							foreach (var highlighter in report.Highlighters) {
+								var foregroundColor = highlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
+								cc.Item().AlignCenter().Text(highlighter.Name).FontSize(12).FontColor(foregroundColor.Hex);
 							}
 							cc.Item().Height(2).PaddingTop(2).BorderColor("#000").BorderTop(1);
 						});
@@ -94,41 +92,39 @@ public static class ObjectionReportDocumentExtensions {
 		c.Table(table => {
 			_ = AddColumns(table, report);
 
-			var lastDepoRange = new RangeI(0, 0);
+			var lastRange = new RangeI(0, 0);
 			var tableElementIndex = 0;
-			var currentRow = (uint) (lastDepoRange.End + 1);
-			var lastPageHeaderIndex = -1;
+			var currentRow = (uint) (lastRange.End + 1);
 			ReportElement? lastElement = null;
 			foreach (var el in report.Elements) {
 				var row = GetCurrentRow(currentRow, tableElementIndex, report.Elements, report);
 				switch (el) {
-					case ObjectionReportDesignations depo: {
-						var showDesignationsStart = depo.Index > 0 && lastElement is ObjectionReportTranscriptText;
-						var showDesignationsMiddle = depo.Index > 0
+					case ObjectionReportDesignations designations: {
+						var showDesignationsStart = designations.Index > 0 && lastElement is ObjectionReportTranscriptText;
+						var showDesignationsMiddle = designations.Index > 0
 													&& lastElement is ObjectionReportDesignation objRow
-													&& objRow.Column != depo.Column;
-						var showTopBorder = !(depo.Index > 0
-							&& (lastElement as ObjectionReportDesignation)?.Column == depo.Column)
+													&& objRow.Column != designations.Column;
+						var showTopBorder = !(designations.Index > 0
+							&& (lastElement as ObjectionReportDesignation)?.Column == designations.Column)
 							&& (showDesignationsMiddle || showDesignationsStart);
-						lastDepoRange = WriteDesignations(table, depo, row, showTopBorder, report);
+						lastRange = WriteDesignations(table, designations, row, showTopBorder, report);
 						break;
 					}
 
-					case ObjectionReportDepositionHeader page: {
-						lastPageHeaderIndex++;
-						var column = GetTableColumnNumber(page.Column, report);
-						lastDepoRange = WriteDepositionHeader(table, page, column, row);
+					case ObjectionReportDepositionHeader header: {
+						var column = GetTableColumnNumber(header.Column, report);
+						lastRange = WriteDepositionHeader(table, header, column, row);
 						break;
 					}
 
 					case ObjectionReportTranscriptText text: {
 						var column = GetTableColumnNumber(text.Column, report);
-						lastDepoRange = WriteTranscriptText(table, text, column, row, Drawing.Colors.Black, false);
+						lastRange = WriteTranscriptText(table, text, column, row, Drawing.Colors.Black, false);
 						break;
 					}
 				}
 
-				el.VerticalRange = lastDepoRange;
+				el.VerticalRange = lastRange;
 				tableElementIndex++;
 				lastElement = el;
 			}
@@ -140,17 +136,15 @@ public static class ObjectionReportDocumentExtensions {
 
 		// Use fixed sizes for some columns, like Designations and Counters
 		// type stuff, to give more space to the text
-		const float heightOffset = 1.5f;
+		const float textColumnWeight = 1.5f;
 		var fixedWidths = new float[colCount];
 		var widths = new float[colCount];
-		var num = colCount;
 		var total = 720f;
 		foreach (var el in report.Columns) {
 			var col = GetTableColumnNumber(el, report) - 1;
 			if (el is DesignationsColumn || el is CountersColumn) {
 				fixedWidths[col] = 84;
-				widths[col + 1] = heightOffset;
-				num--;
+				widths[col + 1] = textColumnWeight;
 				total -= fixedWidths[col];
 			} else {
 				widths[col] = 1;
@@ -266,10 +260,10 @@ public static class ObjectionReportDocumentExtensions {
 			row = (uint) WriteDesignationHeader(table, el.Deposition, el.PageLineRange, elColumn, row).End + 1;
 		}
 
-		foreach (var el2 in el.Designations) {
-			var textColor = el2.Highlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
-			RangeI txtRange = WriteTranscriptText(table, el2, elColumn, row, textColor, showRow);
-			if (!txtRange.IsEmpty || (el2 == el.Designations.Last()))
+		foreach (var designation in el.Designations) {
+			var textColor = designation.Highlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
+			RangeI txtRange = WriteTranscriptText(table, designation, elColumn, row, textColor, showRow);
+			if (!txtRange.IsEmpty || (designation == el.Designations.Last()))
 				row = (uint) (txtRange.End + 1);
 		}
 
@@ -285,9 +279,8 @@ public static class ObjectionReportDocumentExtensions {
 
 		row = rowRangeEnd + 1;
 		foreach (var col in linksColumns) {
-			var obj = table.Cell().Row(row).Column(col).Height(3);
-			var links = table.Cell().Row(row + 1).Column(col);
-			links.Height(1).Background("#CCC");
+			table.Cell().Row(row).Column(col).Height(3);
+			table.Cell().Row(row + 1).Column(col).Height(1).Background("#CCC");
 		}
 
 		row++;
@@ -457,11 +450,11 @@ public static class ObjectionReportDocumentExtensions {
 
 		if (report.DesignationArrangement == DesignationArrangement.Together || el is ObjectionReportTranscriptText) {
 			for (int x = currentElementIndex - 1; x >= 0; x--) {
-				var el2 = elements[x];
-				if (el2.Column != column) {
+				var previous = elements[x];
+				if (previous.Column != column) {
 					continue;
 				}
-				return (uint) (el2.VerticalRange.End + 1);
+				return (uint) (previous.VerticalRange.End + 1);
 			}
 			// Text could conceivably be the first to appear
 			return startRow;
@@ -470,14 +463,14 @@ public static class ObjectionReportDocumentExtensions {
 		// Find last designation
 		int lastEnd = -1;
 		for (int x = currentElementIndex - 1; x >= 0; x--) {
-			var el2 = elements[x];
-			if (el2.Column != column)
+			var previous = elements[x];
+			if (previous.Column != column)
 				continue;
-			if (el2 is ObjectionReportDesignation) {
-				return (uint) Math.Max(lastEnd, el2.VerticalRange.End + 1);
+			if (previous is ObjectionReportDesignation) {
+				return (uint) Math.Max(lastEnd, previous.VerticalRange.End + 1);
 			}
 			if (lastEnd == -1)
-				lastEnd = el2.VerticalRange.End + 1;
+				lastEnd = previous.VerticalRange.End + 1;
 		}
 		// Desigs might be the first to appear
 		return (uint) Math.Max(lastEnd, startRow);

@@ -104,10 +104,10 @@ public class QuestPdfHotkeyCardGenerator : ServiceBase, IHotkeyCardGenerator
 
     private void LastRow(ColumnDescriptor cc, bool logo = false)
     {
-        var cc1item = cc.Item().ExtendVertical();
+        var item = cc.Item().ExtendVertical();
 
         if (logo)
-            cc1item.PaddingTop(5)
+            item.PaddingTop(5)
                 .PaddingHorizontal(36)
                 .AlignMiddle()
                 .Image(OblaRoContext.Paths.GetAssetPath("oblaro-whitetext.png"));
@@ -143,13 +143,13 @@ public class QuestPdfHotkeyCardGenerator : ServiceBase, IHotkeyCardGenerator
             var column2MultiLineCount = column2Array.Count(y => y.Item1.Contains('\n'));
             var column2SingleLineCount = column2Array.Length - column2MultiLineCount;
 
-            var h1 = (column1SingleLineCount + column1MultiLineCount * 9f / 5) * 15f;
-            var h2 = (column2SingleLineCount + column2MultiLineCount * 9f / 5) * 15f;
+            var column1Height = (column1SingleLineCount + column1MultiLineCount * 9f / 5) * 15f;
+            var column2Height = (column2SingleLineCount + column2MultiLineCount * 9f / 5) * 15f;
 
-            if (h1 < h2)
-                column1Padding = (h2 - h1) / column1CommandCount;
-            else if (h1 > h2)
-                column2Padding = (h1 - h2) / column2Array.Length;
+            if (column1Height < column2Height)
+                column1Padding = (column2Height - column1Height) / column1CommandCount;
+            else if (column1Height > column2Height)
+                column2Padding = (column1Height - column2Height) / column2Array.Length;
         }
 
 
@@ -164,14 +164,14 @@ public class QuestPdfHotkeyCardGenerator : ServiceBase, IHotkeyCardGenerator
             r.RelativeItem().Column(cc =>
             {
                 foreach (var command in commands.Take(column1CommandCount))
-                    cc.Item().Row(rrr => HotkeyRow(rrr, command.Item1, command.Item2, column1Padding, ratio));
+                    cc.Item().Row(row => HotkeyRow(row, command.Item1, command.Item2, column1Padding, ratio));
 
                 col1Action?.Invoke(cc);
             });
             r.RelativeItem().Column(cc =>
             {
                 foreach (var command in commands.Skip(column1CommandCount))
-                    cc.Item().Row(rrr => HotkeyRow(rrr, command.Item1, command.Item2, column2Padding));
+                    cc.Item().Row(row => HotkeyRow(row, command.Item1, command.Item2, column2Padding));
 
                 col2Action?.Invoke(cc);
             });
@@ -191,7 +191,7 @@ public class QuestPdfHotkeyCardGenerator : ServiceBase, IHotkeyCardGenerator
         r.RelativeItem(leftToRightWidthRatio).BorderBottom(0.5f).BorderColor("#CFFF").PaddingHorizontal(2)
             .PaddingBottom(paddingBelow)
             .PaddingTop(paddingAbove).AlignMiddle()
-            .AlignRight().Text(commandName).LineHeight(0.85f);
+            .AlignRight().Text(commandName).LineHeight(lineHeight);
 
         r.ConstantItem(10).PaddingLeft(5).PaddingRight(4).LineVertical(1).LineColor("#CFFF");
 
@@ -203,7 +203,7 @@ public class QuestPdfHotkeyCardGenerator : ServiceBase, IHotkeyCardGenerator
                 i.Item().Text(hotkeys[0]).LineHeight(lineHeight).Bold();
                 foreach (var t in hotkeys.Skip(1))
                 {
-                    i.Item().Text(" or ").LineHeight(0.85f).FontColor("#80FFFFFF");
+                    i.Item().Text(" or ").LineHeight(lineHeight).FontColor("#80FFFFFF");
                     i.Item().Text(t).LineHeight(lineHeight).Bold();
                 }
             });
