@@ -60,7 +60,6 @@ namespace OblaRo.Reporting
 						.AlignCenter()
 						.PaddingBottom(30)
 						.SummaryRowLegacy(report);
-						;
 
 					// Background layer
 					page.Background()
@@ -289,9 +288,9 @@ namespace OblaRo.Reporting
 					page.Content()
 						.Column(cc =>
 						{
-							for(int i = d.PageLineRange.PageCount, ii = 0; ii < i; ii++)
+							for(int pageCount = d.PageLineRange.PageCount, pageIndex = 0; pageIndex < pageCount; pageIndex++)
 							{
-								cc.TranscriptPageContent(ii, false, d, report);
+								cc.TranscriptPageContent(pageIndex, false, d, report);
 							}
 						})
 						;
@@ -383,24 +382,24 @@ namespace OblaRo.Reporting
 
 		internal static void CondensedTranscriptPages(this ColumnDescriptor c, float availableHeight, int transcriptPageIndex, TranscriptReportDeposition deposition, TranscriptReport report) // Condensed
 		{
-			bool isDeclarationFirst = report.ReportType == TranscriptReportType.Condensed;
+			bool isColumnFirst = report.ReportType == TranscriptReportType.Condensed;
 			int transcriptPageCount = deposition.PageLineRange.PageCount;
 
 			int indexTL = transcriptPageIndex;
-			int indexTR = isDeclarationFirst ? indexTL + 2 : indexTL + 1;
-			int indexBL = isDeclarationFirst ? indexTL + 1 : indexTL + 2;
+			int indexTR = isColumnFirst ? indexTL + 2 : indexTL + 1;
+			int indexBL = isColumnFirst ? indexTL + 1 : indexTL + 2;
 			int indexBR = transcriptPageIndex + 3;
 
-			float transcriptsBorderTickness = 10;
-			float cellHeight = (availableHeight - transcriptsBorderTickness) / 2;
-			c.Item().Height(cellHeight+transcriptsBorderTickness).PaddingTop(transcriptsBorderTickness).Row(r =>
+			float transcriptsBorderThickness = 10;
+			float cellHeight = (availableHeight - transcriptsBorderThickness) / 2;
+			c.Item().Height(cellHeight+transcriptsBorderThickness).PaddingTop(transcriptsBorderThickness).Row(r =>
 			{
-				IContainer cell1 = r.RelativeItem().Height(cellHeight);
+				IContainer leftCell = r.RelativeItem().Height(cellHeight);
 				if(indexTL < transcriptPageCount)
 				{
 					if(report.Style == ReportStyle.Legacy)
 					{
-						cell1.Layers(l =>
+						leftCell.Layers(l =>
 						{
 							l.Layer().Canvas(DrawCondensedPageBorderLegacy);
 							l.PrimaryLayer().Column(ccc =>
@@ -412,7 +411,7 @@ namespace OblaRo.Reporting
 					}
 					else
 					{
-						cell1.Border(1)
+						leftCell.Border(1)
 						.BorderColor("#999")
 						.Column(ccc =>
 						{
@@ -422,12 +421,12 @@ namespace OblaRo.Reporting
 					}
 				}
 
-				IContainer cell2 = r.RelativeItem().Height(cellHeight);
+				IContainer rightCell = r.RelativeItem().Height(cellHeight);
 				if(indexTR < transcriptPageCount)
 				{
 					if(report.Style == ReportStyle.Legacy)
 					{
-						cell2.Layers(l =>
+						rightCell.Layers(l =>
 						{
 							l.Layer().Canvas(DrawCondensedPageBorderLegacy);
 							l.PrimaryLayer().Column(ccc =>
@@ -439,7 +438,7 @@ namespace OblaRo.Reporting
 					}
 					else
 					{
-						cell2.Border(1)
+						rightCell.Border(1)
 						.BorderColor("#999")
 						.Column(ccc =>
 						{
@@ -452,12 +451,12 @@ namespace OblaRo.Reporting
 
 			c.Item().Height(cellHeight).Row(r =>
 			{
-				IContainer cell1 = r.RelativeItem().Height(cellHeight);
+				IContainer leftCell = r.RelativeItem().Height(cellHeight);
 				if(indexBL < transcriptPageCount)
 				{
 					if(report.Style == ReportStyle.Legacy)
 					{
-						cell1.Layers(l =>
+						leftCell.Layers(l =>
 						{
 							l.Layer().Canvas(DrawCondensedPageBorderLegacy);
 							l.PrimaryLayer().Column(ccc =>
@@ -469,7 +468,7 @@ namespace OblaRo.Reporting
 					}
 					else
 					{
-						cell1.Border(1)
+						leftCell.Border(1)
 						.BorderColor("#999")
 						.Column(ccc =>
 						{
@@ -479,12 +478,12 @@ namespace OblaRo.Reporting
 					}
 				}
 
-				IContainer cell2 = r.RelativeItem().Height(cellHeight);
+				IContainer rightCell = r.RelativeItem().Height(cellHeight);
 				if(indexBR < transcriptPageCount)
 				{
 					if(report.Style == ReportStyle.Legacy)
 					{
-						cell2.Layers(l =>
+						rightCell.Layers(l =>
 						{
 							l.Layer().Canvas(DrawCondensedPageBorderLegacy);
 							l.PrimaryLayer().Column(ccc =>
@@ -496,7 +495,7 @@ namespace OblaRo.Reporting
 					}
 					else
 					{
-						cell2.Border(1)
+						rightCell.Border(1)
 						.BorderColor("#999")
 						.Column(ccc =>
 						{
@@ -642,44 +641,43 @@ namespace OblaRo.Reporting
 						ccc.Item().PaddingLeft(8 * linesScaleFactor).Row(r =>
 						{
 							// Highlighter box
-							int hc = deposition.HighlighterCount;
-							float hcw = 20;
-							float w = (hc <= 4) ? 5 : (Math.Max(3, hcw / hc));
-							float cw = (hc <= 4) ? (hcw) : (w * hc);
-							float p = Math.Max(0, cw - w * hc);
-							float hcph = 0.3f * w;
+							int highlighterCount = deposition.HighlighterCount;
+							float highlighterColumnWidth = 20;
+							float boxWidth = (highlighterCount <= 4) ? 5 : (Math.Max(3, highlighterColumnWidth / highlighterCount));
+							float columnWidth = (highlighterCount <= 4) ? (highlighterColumnWidth) : (boxWidth * highlighterCount);
+							float padding = Math.Max(0, columnWidth - boxWidth * highlighterCount);
+							float boxPadding = 0.3f * boxWidth;
 							if(line.TryGetHighlighterColors(colors, report))
 							{
-								if(p > 0)
+								if(padding > 0)
 								{
-									r.ConstantItem(p/2);
+									r.ConstantItem(padding/2);
 								}
 								foreach(string? color in colors)
 								{
-									var x = r.ConstantItem(w).PaddingHorizontal(hcph);
+									var box = r.ConstantItem(boxWidth).PaddingHorizontal(boxPadding);
 									if(color != null)
 									{
-										x.Background(color);
+										box.Background(color);
 									}
 								}
-								if(p > 0)
+								if(padding > 0)
 								{
-									r.ConstantItem(p/2);
+									r.ConstantItem(padding/2);
 								}
 							}
 							else
 							{
-								r.ConstantItem(cw);
+								r.ConstantItem(columnWidth);
 							}
 
 							if(report.HighlightDesignationText && line.PrimaryHighlighter != null)
 							{
-								Color highlightColor = ((Color)line.PrimaryHighlighter.Color).ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
+								Color highlightColor = line.PrimaryHighlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
 								highlightColor = highlightColor.SetLuminance(Math.Max(highlightColor.Luminance, report.MinHighlightLightness));
 
-								string? highlightColorHex = highlightColor.Hex;
 								// Highlighted line
-								r.AutoItem().PaddingVertical(linePaddingVertical).PaddingLeft(8).Background(highlightColorHex).PaddingRight(6 * linesScaleFactor).Row(rr =>
+								r.AutoItem().PaddingVertical(linePaddingVertical).PaddingLeft(8).Background(highlightColor.Hex).PaddingRight(6 * linesScaleFactor).Row(rr =>
 								{
 									rr.ConstantItem(LINE_NUMBER_COLUMN_WIDTH * linesScaleFactor).PaddingRight(10 * linesScaleFactor).AlignRight().Text(line.Line.Line.ToString()).Style(boldStyle);
 									IContainer prefixBox = rr.ConstantItem(LINE_NUMBER_COLUMN_WIDTH * linesScaleFactor);
@@ -727,9 +725,9 @@ namespace OblaRo.Reporting
 				colors[i] = null;
 			}
 
-			foreach(ReportHighlighterSummary hs in line.Highlighters)
+			foreach(ReportHighlighterSummary highlighter in line.Highlighters)
 			{
-				colors[hs.Index] = hs.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness).Hex;
+				colors[highlighter.Index] = highlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness).Hex;
 			}
 
 			return true;
