@@ -157,21 +157,21 @@ internal static class DesignationReportExtensions
 							{
 								color = "#ccc";
 							}
-							foreach (var hdr in report.Highlighters)
+							foreach (var highlighter in report.Highlighters)
 							{
 								cc.Item().BorderColor(color).BorderBottom(0.5f).Row(rr =>
 								{
-									var hdrText = rr.RelativeItem();
-									var hdrColor =
-										hdr.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
+									var highlighterText = rr.RelativeItem();
+									var highlighterColor =
+										highlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
 									if (isCoverPage)
 									{
-										hdrText = hdrText.AlignCenter().PaddingBottom(3);
+										highlighterText = highlighterText.AlignCenter().PaddingBottom(3);
 									}
 
-									hdrText.Text(hdr.Name + ": " + hdr.Duration.ToDurationString()).FontColor(hdrColor.Hex).FontSize(10).Bold();
+									highlighterText.Text(highlighter.Name + ": " + highlighter.Duration.ToDurationString()).FontColor(highlighterColor.Hex).FontSize(10).Bold();
 								});
-								duration += hdr.Duration;
+								duration += highlighter.Duration;
 							}
 
 							var row = cc.Item();
@@ -248,16 +248,16 @@ internal static class DesignationReportExtensions
 						r.RelativeItem().Column(cc =>
 						{
 							var duration = TimeSpan.Zero;
-							foreach (var hdr in report.Highlighters)
+							foreach (var highlighter in report.Highlighters)
 							{
 								cc.Item().BorderColor("#ccc").BorderBottom(0.5f).Row(rr =>
 								{
-									var hdrColor =
-										hdr.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
-									rr.RelativeItem().Text(hdr.Name).FontSize(12).FontColor(hdrColor.Hex);
-									rr.AutoItem().PaddingLeft(10).AlignRight().Text(hdr.Duration.ToDurationString()).FontSize(12).FontColor(hdrColor.Hex);
+									var highlighterColor =
+										highlighter.Color.ConstrainPerceivedBrightness(report.MaxPerceivedTextLightness);
+									rr.RelativeItem().Text(highlighter.Name).FontSize(12).FontColor(highlighterColor.Hex);
+									rr.AutoItem().PaddingLeft(10).AlignRight().Text(highlighter.Duration.ToDurationString()).FontSize(12).FontColor(highlighterColor.Hex);
 								});
-								duration += hdr.Duration;
+								duration += highlighter.Duration;
 							}
 							cc.Item().BorderColor("#000").BorderTop(1).Row(rr =>
 							{
@@ -385,10 +385,10 @@ internal static class DesignationReportExtensions
 		{
 			t.ColumnsDefinition(cc =>
 			{
-				var threeColExtra = report.Style == ReportStyle.Legacy ? 0 : 70;
+				var durationColumnWidth = report.Style == ReportStyle.Legacy ? 0 : 70;
 				cc.ConstantColumn(90);
 				cc.RelativeColumn();
-				cc.ConstantColumn(threeColExtra);
+				cc.ConstantColumn(durationColumnWidth);
 				cc.ConstantColumn(90);
 			});
 
