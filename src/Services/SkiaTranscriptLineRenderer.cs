@@ -36,27 +36,23 @@ namespace OblaRo.Services
                 using var tempFolder = new TempFolder(OblaRoContext.FileManager);
                 var frameRate = FrameRates.Ntsc;
 
-                var repositoryOpenTask = context.Repository.OpenRead();
-
-                await repositoryOpenTask.ConfigureAwait(false);
-
-                using (var repo = repositoryOpenTask.Result)
+                using (var repo = await context.Repository.OpenRead().ConfigureAwait(false))
                 {
                     await WriteFrames(designationScene, range, tempFolder.Path, fullWidth, maxTextX, resolutionScale, frameRate.Quotient, settings, repo, status.ToRange(0.5f)).ConfigureAwait(false);
                 }
 
-                var encodingParameters = new FFmpegEncoderSettings();
+                var encoderSettings = new FFmpegEncoderSettings();
 
-                encodingParameters.SetDefaults();
+                encoderSettings.SetDefaults();
 
-                var encodeSettings = encodingParameters.EncodingParameters;
+                var encodingParameters = encoderSettings.EncodingParameters;
 
-                encodeSettings.VideoFramesPerSecond = frameRate;
+                encodingParameters.VideoFramesPerSecond = frameRate;
 
                 var encoder = MediaProvider.GetAudiovisualEncoder();
                 var framesPath = Path.Combine(tempFolder.Path, "%09d.png");
 
-                await encoder.EncodeFramesToVideo(framesPath, outputPath, encodeSettings, status.ToRange(0.5f)).ConfigureAwait(false);
+                await encoder.EncodeFramesToVideo(framesPath, outputPath, encodingParameters, status.ToRange(0.5f)).ConfigureAwait(false);
 
                 status.PercentComplete = 1;
             });
@@ -105,7 +101,7 @@ namespace OblaRo.Services
 
             for (var i = index - 1; i >= 0 && additionalBefore > 0; i--)
             {
-                var before = index == 0 ? null : (ISceneRecord)await script.GetChildAt(i, repo).ConfigureAwait(false);
+                var before = index == 0 ? null : await script.GetChildAt(i, repo).ConfigureAwait(false);
                 var designationBefore = before?.Attachment as Designation;
 
                 if (designationBefore is not null)
@@ -147,7 +143,7 @@ namespace OblaRo.Services
 
             for (var i = index + 1; i < script.ChildCount && additionalAfter > 0; i++)
             {
-                var after = index == script.ChildCount - 1 ? null : (ISceneRecord)await script.GetChildAt(i, repo).ConfigureAwait(false);
+                var after = index == script.ChildCount - 1 ? null : await script.GetChildAt(i, repo).ConfigureAwait(false);
                 var designationAfter = after?.Attachment as Designation;
 
                 if (designationAfter is not null)
@@ -200,7 +196,7 @@ namespace OblaRo.Services
             var frameTimeMs = 1000F / fps;
             var frameCount = (int)(range.Duration.TotalSeconds * fps);
             var framesToRender = new List<int>(frameCount / 2);
-            var value = float.MinValue;
+            var lastValue = float.MinValue;
 
             for (var i = 0; i < frameCount; i++)
             {
@@ -208,18 +204,16 @@ namespace OblaRo.Services
 
                 if (render.OffsetYAnimation.TryGetInterpolatedValue(frameTimeSpan, out var yValue))
                 {
-                    if (yValue.Value != value)
+                    if (yValue.Value != lastValue)
                     {
                         framesToRender.Add(i);
                     }
 
-                    value = yValue.Value;
+                    lastValue = yValue.Value;
                 }
             }
 
-            var options = new ParallelOptions();
-
-            Parallel.For(0, framesToRender.Count, options, i =>
+            Parallel.For(0, framesToRender.Count, i =>
             {
                 var frameIndex = framesToRender[i];
                 var nextFrameIndex = i < framesToRender.Count - 1 ? framesToRender[i + 1] : frameCount;
@@ -367,7 +361,7 @@ namespace OblaRo.Services
 
                 if (highlighter is not null)
                 {
-                    var testColor = isEmphasized ? highlighter.Color : (settings.BackgroundFill as ColorBrush)?.PredominantColor ?? Colors.Black;
+                    var backgroundColor = isEmphasized ? highlighter.Color : (settings.BackgroundFill as ColorBrush)?.PredominantColor ?? Colors.Black;
                     var textColor = isEmphasized ? (settings.BackgroundFill as ColorBrush)?.PredominantColor ?? Colors.Black : highlighter.Color;
 
                     style = (TextStyle)style.Clone(true);
@@ -383,15 +377,15 @@ namespace OblaRo.Services
 
                     textBrush.PredominantColor = textColor;
 
-                    var testBrush = background as ColorBrush;
+                    var backgroundBrush = background as ColorBrush;
 
-                    if (testBrush is null)
+                    if (backgroundBrush is null)
                     {
-                        testBrush = new SolidColorBrush();
-                        background = testBrush;
+                        backgroundBrush = new SolidColorBrush();
+                        background = backgroundBrush;
                     }
 
-                    testBrush.PredominantColor = testColor;
+                    backgroundBrush.PredominantColor = backgroundColor;
                 }
             }
 
@@ -481,9 +475,7 @@ namespace OblaRo.Services
 
                     canvas.DrawText(text, lineWidth, textY, paint);
 
-                    var image = surface.Snapshot();
-
-                    range.Images[i] = image;
+                    range.Images[i] = surface.Snapshot();
                 });
             }
 
