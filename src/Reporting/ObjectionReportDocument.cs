@@ -234,18 +234,18 @@ public static class ObjectionReportDocumentExtensions {
 		int reportColumnIndex = report.Columns.IndexOf(el.Column);
 		foreach (var objectionCol in report.Columns.OfType<ObjectionsColumn>()
 									.Where(c => c.ObjectingToColumnIndex == reportColumnIndex)) {
-			reportColumnIndex = report.Columns.IndexOf(objectionCol);
+			int objectionColumnIndex = report.Columns.IndexOf(objectionCol);
 			var outputColIndex = GetTableColumnNumber(objectionCol, report);
 			linksColumns.Add(outputColIndex);
 			// Handle response columns
 			foreach (var r in report.Columns.OfType<ResponsesColumn>()
-							 .Where(r => r.RespondingToColumnIndex == reportColumnIndex)) {
+							 .Where(r => r.RespondingToColumnIndex == objectionColumnIndex)) {
 				outputColIndex = GetTableColumnNumber(r, report);
 				linksColumns.Add(outputColIndex);
 			}
 			// Handle ruling columns
 			foreach (var r in report.Columns.OfType<RulingsColumn>()
-							 .Where(r => r.RulingOnColumnIndex == reportColumnIndex)) {
+							 .Where(r => r.RulingOnColumnIndex == objectionColumnIndex)) {
 				outputColIndex = GetTableColumnNumber(r, report);
 				linksColumns.Add(outputColIndex);
 			}

@@ -109,6 +109,14 @@ namespace OblaRo.Tests
 
             var unknown = Objections((DesignationArrangement)99);
             await Assert.ThrowsAsync<ArgumentException>(() => Engine().Generate(new Report[] { unknown }.ToReadOnly(), OutputPath, new ExecutionStatus()));
+
+            var twoObjectionColumns = Objections(DesignationArrangement.Together);
+            twoObjectionColumns.Columns.Add(new ObjectionsColumn { Header = "Motions", ObjectingToColumnIndex = 1 });
+            using (var pdf = PdfDocument.Open(Generate(twoObjectionColumns)))
+            {
+                var motions = Find(pdf.GetPage(2), "M O T I O N S");
+                Assert.Contains(pdf.GetPage(2).Paths, p => p.FillColor is { } fill && Rgb(fill) == (204, 204, 204) && p.GetBoundingRectangle() is { } r && r.Left <= motions.Left && r.Right >= motions.Right && r.Width < 100);
+            }
         }
 
         [Theory]
