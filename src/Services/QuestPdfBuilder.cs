@@ -38,7 +38,7 @@ public class QuestPdfBuilder : ServiceBase, IPdfBuilder {
 			foreach(var imagePath in inputImagePaths) { 
 				container.Page(page => {
 
-					using var fs = new FileStream( imagePath, FileMode.Open );
+					using var fs = new FileStream( imagePath, FileMode.Open, FileAccess.Read );
 					using var img = SKImage.FromEncodedData( fs );
 
 					var scale = 792f;

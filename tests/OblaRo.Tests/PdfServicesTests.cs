@@ -46,6 +46,7 @@ namespace OblaRo.Tests
         {
             var status = new ExecutionStatus();
             var images = new[] { WritePng("wide.png", 200, 100), WritePng("tall.png", 100, 300) };
+            File.SetUnixFileMode(images[1], UnixFileMode.UserRead);
 
             new QuestPdfBuilder(_context).Generate(images, Path.Combine(_folder, "images.txt"), status);
 
