@@ -257,7 +257,7 @@ namespace OblaRo.Tests
                 Assert.Equal((SKColors.Red, SKColors.Blue), (bitmap.GetPixel(8, 10), bitmap.GetPixel(1, 10)));
             }
 
-            var jpeg = new SkiaImageFile(PathOf("read.jpg"), _context);
+            var jpeg = new SkiaImageFile(WriteImage("turn.jpeg", 20, 10, SKEncodedImageFormat.Jpeg), _context);
             await jpeg.Rotate(new Angle(180));
             using (var codec = SKCodec.Create(jpeg.Path))
             using (var bitmap = SKBitmap.Decode(codec))

@@ -160,7 +160,7 @@ public class SkiaImageFile : MediaFile<IImageMedia>, IImageFile
     {
         var ext = System.IO.Path.GetExtension(Path)?.ToLowerInvariant();
         if (ext == ".png") return SKEncodedImageFormat.Png;
-        if (ext == ".jpg") return SKEncodedImageFormat.Jpeg;
+        if (ext == ".jpg" || ext == ".jpeg") return SKEncodedImageFormat.Jpeg;
         if (ext == ".bmp") return SKEncodedImageFormat.Bmp;
         throw new InvalidOperationException("Image format not supported by this API.");
     }
