@@ -268,6 +268,7 @@ namespace OblaRo.Tests
 
             File.WriteAllText(PathOf("notes.png"), "not an image");
             Assert.Throws<FileFormatException>(() => new SkiaImageFile(PathOf("notes.png"), _context).GetDimensions());
+            await Assert.ThrowsAsync<FileFormatException>(() => new SkiaImageFile(PathOf("notes.png"), _context).AddStamp(sticker, "Exhibit 1"));
         }
 
         [Fact]

@@ -50,7 +50,7 @@ public class SkiaImageFile : MediaFile<IImageMedia>, IImageFile
         }
 
         using var inputImageStream = GetImage();
-        using var inputImage = SKImage.FromEncodedData(inputImageStream);
+        using var inputImage = SKImage.FromEncodedData(inputImageStream) ?? throw new FileFormatException("Failed to decode image stream.");
 
         // make a transparent surface the same size as this image, but up-scaled to printer quality
         var inputImageDimensions = new SizeI(inputImage.Width, inputImage.Height);
