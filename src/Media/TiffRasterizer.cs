@@ -11,7 +11,7 @@ namespace OblaRo.Media
     {
         public void RasterizeTiff(string tiffPath, Stream outStream, SizeI resolution)
         {
-            using var tif = Tiff.Open(tiffPath, "r");
+            using var tif = Tiff.Open(tiffPath, "r") ?? throw new FileFormatException("Failed to open TIFF image.");
 
             var width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
             var height = tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt();

@@ -182,6 +182,7 @@ namespace OblaRo.Tests
             Assert.Throws<NotSupportedException>(() => { _ = page.AddStamp(null!, "Exhibit 1"); });
             var notTiff = new TiffPage(WriteImage("page.png", 4, 4), _context);
             Assert.Throws<FileFormatException>(() => notTiff.GetImage(new ImageParameters { Source = notTiff }));
+            Assert.Throws<FileFormatException>(() => new TiffRasterizer().RasterizeTiff(PathOf("missing.tif"), Stream.Null, new SizeI(8, 6)));
         }
 
         private string WriteBmp(string name, int width, int height)
