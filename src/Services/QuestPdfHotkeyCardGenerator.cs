@@ -171,7 +171,7 @@ public class QuestPdfHotkeyCardGenerator : ServiceBase, IHotkeyCardGenerator
             r.RelativeItem().Column(cc =>
             {
                 foreach (var command in commands.Skip(column1CommandCount))
-                    cc.Item().Row(row => HotkeyRow(row, command.Item1, command.Item2, column2Padding));
+                    cc.Item().Row(row => HotkeyRow(row, command.Item1, command.Item2, column2Padding, ratio));
 
                 col2Action?.Invoke(cc);
             });

@@ -100,6 +100,8 @@ namespace OblaRo.Tests
             Assert.DoesNotContain("Alternate", text);
             Assert.DoesNotContain("Locked", text);
             Assert.DoesNotContain("Unbound", text);
+            var leftBoxRules = page.Paths.Select(p => p.GetBoundingRectangle()).Where(r => r is { Height: < 1, Left: < 396 });
+            Assert.Equal(2, leftBoxRules.Select(r => Math.Round(r!.Value.Width)).Distinct().Count()); // the command and hotkey widths, alike in both columns
         }
     }
 }
