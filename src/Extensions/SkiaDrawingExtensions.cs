@@ -300,7 +300,7 @@ namespace OblaRo.Extensions
                 var pts = h.Shape.ToSkPointsClosed();
                 if (pts.Count == 0) continue;
 
-                var outline = new SKPath();
+                using var outline = new SKPath();
                 outline.MoveTo(pts[0]);
 
                 foreach (var p in pts.Skip(1))
@@ -309,10 +309,10 @@ namespace OblaRo.Extensions
                 }
 
                 outline.Close();
-                path = path.Op(outline, SKPathOp.Union);
+                using (var previous = path) path = previous.Op(outline, SKPathOp.Union);
             }
 
-            canvas.DrawPath(path, paint);
+            using (path) canvas.DrawPath(path, paint);
         }
 
         private static void DrawMedia(this SKCanvas canvas, ISkiaImageMedia media, Viewport viewport, float rotation, SkiaDrawingParameters parameters)
