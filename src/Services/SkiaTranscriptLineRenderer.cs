@@ -166,6 +166,7 @@ namespace OblaRo.Services
             var render = RenderLines(ranges.AsReadOnlyArray(), resolutionScale, settings, status.ToRange(0.5f));
             using var renderHolder = Disposable.Create(() => render.Lines.ForEach(r => r.Image.Dispose()));
             var emphasizedRender = emphasizedRanges.Count == 0 ? null : RenderLines(emphasizedRanges.AsReadOnlyArray(), resolutionScale, settings, status.ToRange(0.5f));
+            using var emphasizedRenderHolder = Disposable.Create(() => emphasizedRender?.Lines.ForEach(r => r.Image.Dispose()));
 
             var width = fullWidth.ToInt32();
             var height = (lineCount * render.RowHeight).ToInt32();
