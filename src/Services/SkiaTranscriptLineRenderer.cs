@@ -456,9 +456,12 @@ namespace OblaRo.Services
 
                     var textWidth = Math.Max(10, (int)(lineWidth + paint.MeasureText(text))); // at least 10 pixels
 
-                    if (textWidth > maxTextWidth)
+                    lock (range)
                     {
-                        maxTextWidth = textWidth;
+                        if (textWidth > maxTextWidth)
+                        {
+                            maxTextWidth = textWidth;
+                        }
                     }
 
                     // Create surface and render all the text, including page & line number
