@@ -39,7 +39,7 @@ public class QuestPdfBuilder : ServiceBase, IPdfBuilder {
 				container.Page(page => {
 
 					using var fs = new FileStream( imagePath, FileMode.Open, FileAccess.Read );
-					using var img = SKImage.FromEncodedData( fs );
+					using var img = SKImage.FromEncodedData( fs ) ?? throw new FileFormatException( "Failed to decode image stream." );
 
 					var scale = 792f;
 					var aspect = new Aspect( img.Width, img.Height );

@@ -60,6 +60,9 @@ namespace OblaRo.Tests
             Assert.Equal(792, image.BoundingBox.Height, 1);
             Assert.Contains("images.pdf", status.Message);
             Assert.Equal(0.5f, status.PercentComplete, 3);
+
+            File.WriteAllText(images[0], "not an image");
+            Assert.Throws<FileFormatException>(() => new QuestPdfBuilder(_context).Generate(images, Path.Combine(_folder, "damaged.pdf"), new ExecutionStatus()));
         }
 
         [Fact]
