@@ -46,7 +46,7 @@ namespace OblaRo.Tests
         {
             var status = new ExecutionStatus();
             var images = new[] { WritePng("wide.png", 200, 100), WritePng("tall.png", 100, 300) };
-            File.SetUnixFileMode(images[1], UnixFileMode.UserRead);
+            File.SetAttributes(images[1], FileAttributes.ReadOnly);
 
             new QuestPdfBuilder(_context).Generate(images, Path.Combine(_folder, "images.txt"), status);
 
